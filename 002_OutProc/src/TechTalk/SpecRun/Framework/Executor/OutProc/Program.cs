@@ -1,0 +1,12 @@
+using System;
+
+namespace TechTalk.SpecRun.Framework.Executor.OutProc
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            OutProcConsoleApp.Run(args, (Type)null);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TechTalk.SpecRun.Framework.Executor.OutProc
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            OutProcConsoleApp.Run(args, null);
+        }
+    }
+}

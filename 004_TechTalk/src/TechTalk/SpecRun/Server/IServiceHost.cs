@@ -1,0 +1,9 @@
+using System;
+
+namespace TechTalk.SpecRun.Server
+{
+	public interface IServiceHost : IDisposable
+	{
+		void Close();
+	}
+}
