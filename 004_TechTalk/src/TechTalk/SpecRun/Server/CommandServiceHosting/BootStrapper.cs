@@ -38,7 +38,7 @@ namespace TechTalk.SpecRun.Server.CommandServiceHosting
             sessionContainer.AddFacility("ncqrs.ds", new DynamicSnapshotFacility(assemblyWithEvents, false));
             sessionContainer.Register(Component.For<ISnapshottingPolicy>().ImplementedBy<SimpleSnapshottingPolicy>(),
 
-                                      Component.For<ICommandService>().Instance(InitializeCommandService()),
+                                      Component.For<Ncqrs.Commanding.ServiceModel.ICommandService>().Instance(InitializeCommandService()),
                                       Component.For<IEventBus>().Instance(InitializeEventBus(buffer)),
                                       Component.For<IEventStore>().Forward<ISnapshotStore>().Instance(eventStore),
                                       Component.For<IKnownCommandsEnumerator>().Instance(new AllCommandsInAppDomainEnumerator()),
@@ -51,7 +51,7 @@ namespace TechTalk.SpecRun.Server.CommandServiceHosting
         }
 
 
-        static private ICommandService InitializeCommandService()
+        static private Ncqrs.Commanding.ServiceModel.ICommandService InitializeCommandService()
         {
             // Command executors are discovered in the assembly that holds
             // RegisterTestRunResultCqrsCommand.

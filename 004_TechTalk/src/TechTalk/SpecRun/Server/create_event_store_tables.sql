@@ -1,0 +1,13 @@
+CREATE TABLE Events (
+    SequentialId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    EventSourceId CHAR(36) NOT NULL,
+    Sequence BIGINT NOT NULL,
+    Name VARCHAR(1000) NOT NULL,
+    Data LONGTEXT NOT NULL
+)
+GO
+CREATE TABLE PipelineState (
+    PipelineName VARCHAR(255) NOT NULL PRIMARY KEY,
+    LastProcessedId BIGINT NOT NULL
+)
+GO
