@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Transactions;
 using Castle.MicroKernel.Facilities;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
@@ -287,9 +288,14 @@ namespace Ncqrs.Eventing.ServiceModel.Bus
     public class InProcessEventBus : IEventBus
     {
         private readonly List<Action<SourcedEvent>> handlers = new List<Action<SourcedEvent>>();
+        private readonly bool useTransactionScope;
 
+        /// <summary>
+        /// With useTransactionScope, the handlers of an event write in one transaction.
+        /// </summary>
         public InProcessEventBus(bool useTransactionScope = false)
         {
+            this.useTransactionScope = useTransactionScope;
         }
 
         public void RegisterHandler<TEvent>(IEventHandler<TEvent> handler)
@@ -316,7 +322,11 @@ namespace Ncqrs.Eventing.ServiceModel.Bus
 
         public void Publish(SourcedEvent evnt)
         {
-            handlers.ForEach(handle => handle(evnt));
+            using (var scope = useTransactionScope ? new TransactionScope() : null)
+            {
+                handlers.ForEach(handle => handle(evnt));
+                scope?.Complete();
+            }
         }
     }
 }
