@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using TechTalk.SpecRun.Server;
 using TechTalk.SpecRun.Server.Model.ReadModel;
 using Xunit;
@@ -57,6 +59,26 @@ namespace Tests
             using (var dbContext = new ReadModelDbContext())
             {
                 Assert.Equal(1, dbContext.Database.SqlQuery<long>("SELECT COUNT(*) FROM Events").Single());
+            }
+        }
+
+        [Fact]
+        public void Concurrent_runs_reach_the_read_model_once_each_past_the_buffer()
+        {
+            using (var server = new ServerHost(ServerUrl, null))
+            {
+                Parallel.For(0, 40, run => Programs.Http(HttpMethod.Post, ServerUrl + "/commands/RegisterTestRunResult", Programs.RunJson));
+                using (var dbContext = new ReadModelDbContext())
+                {
+                    for (var wait = 0; wait < 100 && dbContext.TestItems.Count() < 120; wait++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Thread.Sleep(500);
+                    Assert.Equal(40, dbContext.TestItems.GroupBy(i => i.TestRunId).Count(run => run.Count() == 3));
+                    Assert.Equal(120, dbContext.TestItems.Count());
+                }
+                server.Close();
             }
         }
 
