@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -53,12 +54,29 @@ namespace Tests
                 Assert.Contains("RegisterTestRunResult(ProjectId:6f1c3a52-8d1e-4c57-9a43-2d4b0c7e9f11;TestItems:3;Succeeded:1;Failed:1;Ignored:1", trace.ToString());
                 Assert.Equal("200 {\"d\":{\"EntitySets\":[\"TestItems\"]}}", Programs.Http(HttpMethod.Get, ServerUrl + "/read/"));
                 Assert.StartsWith("405 ", Programs.Http(HttpMethod.Post, ServerUrl + "/read/TestItems", "{}"));
+                // Without its test items the run is answered false and not stored.
+                Assert.Equal("200 {\"Success\":false}", Programs.Http(HttpMethod.Post, ServerUrl + "/commands/RegisterTestRunResult", "{\"ProjectId\":\"6f1c3a52-8d1e-4c57-9a43-2d4b0c7e9f11\"}"));
                 server.Close();
             }
 
             using (var dbContext = new ReadModelDbContext())
             {
                 Assert.Equal(1, dbContext.Database.SqlQuery<long>("SELECT COUNT(*) FROM Events").Single());
+            }
+        }
+
+        [Fact]
+        public void Start_that_fails_on_the_read_host_frees_the_command_host()
+        {
+            var readListener = new HttpListener();
+            readListener.Prefixes.Add(ServerUrl + "/read/");
+            readListener.Start();
+            Assert.ThrowsAny<HttpListenerException>(() => new ServerHost(ServerUrl));
+            readListener.Close();
+
+            using (var server = new ServerHost(ServerUrl))
+            {
+                server.Close();
             }
         }
 

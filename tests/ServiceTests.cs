@@ -1,4 +1,6 @@
 using System;
+using System.Configuration.Install;
+using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.ServiceProcess;
@@ -13,7 +15,11 @@ namespace Tests
         public void Service_serves_from_start_to_stop()
         {
             DatabaseInitializer.InitDatabase();
-            var service = (ServiceBase)Activator.CreateInstance(Assembly.Load("TechTalk.SpecRun.Server.Service").GetType("TechTalk.SpecRun.Server.Service.Service"));
+            var assembly = Assembly.Load("TechTalk.SpecRun.Server.Service");
+            var service = (ServiceBase)Activator.CreateInstance(assembly.GetType("TechTalk.SpecRun.Server.Service.Service"));
+            var installer = (Installer)Activator.CreateInstance(assembly.GetType("TechTalk.SpecRun.Server.Service.Installer"));
+            // Runs under the name that the installer registers.
+            Assert.Equal(installer.Installers.OfType<ServiceInstaller>().Single().ServiceName, service.ServiceName);
 
             // Called as the service host calls them.
             Call(service, "OnStart", new object[] { new string[0] });

@@ -39,7 +39,16 @@ namespace TechTalk.SpecRun.Server
         public ServerHost(string serverUrl = "http://localhost:6365")
         {
             commandServiceHost = new CommandServiceHosting.CommandServiceHost(serverUrl);
-            readModelHost = new ReadModelHost(serverUrl);
+            try
+            {
+                readModelHost = new ReadModelHost(serverUrl);
+            }
+            catch
+            {
+                // Frees the command host's endpoint, so that a later start can take it.
+                commandServiceHost.Dispose();
+                throw;
+            }
         }
 
 
@@ -51,7 +60,16 @@ namespace TechTalk.SpecRun.Server
             this.trace = trace;
 
             commandServiceHost = new CommandServiceHosting.CommandServiceHost(serverUrl, trace);
-            readModelHost = new ReadModelHost(serverUrl);
+            try
+            {
+                readModelHost = new ReadModelHost(serverUrl);
+            }
+            catch
+            {
+                // Frees the command host's endpoint, so that a later start can take it.
+                commandServiceHost.Dispose();
+                throw;
+            }
             if (trace != null)
             {
                 trace.WriteLine("Server started");

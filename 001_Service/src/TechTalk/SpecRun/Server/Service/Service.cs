@@ -15,7 +15,7 @@ namespace TechTalk.SpecRun.Server.Service
             InitializeComponent();
             // Lets the service control manager send stop requests.
             CanStop = true;
-			ServiceName = LongName;
+			ServiceName = ShortName;
         }
 
         protected override void OnStart(string[] args)

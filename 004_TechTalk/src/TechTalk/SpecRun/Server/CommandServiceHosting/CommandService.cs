@@ -32,27 +32,27 @@ namespace TechTalk.SpecRun.Server.CommandServiceHosting
         /// </summary>
         public RegisterTestRunResultCommandResult RegisterTestRunResult(RegisterTestRunResultCommand command)
         {
-            if (trace != null)
-            {
-                var statistics = new StringBuilder();
-                // When tracing is on, command.TestItems must not be null.
-                statistics.AppendFormat("RegisterTestRunResult(ProjectId:{0};TestItems:{1}",
-                                        command.ProjectId, command.TestItems.Length);
-                // Adds one ";Type:count" pair per result type in enum order, and leaves out types
-                // with a count of zero.
-                foreach (var resultType in Enum.GetValues(typeof(TestItemResultType)).Cast<TestItemResultType>())
-                {
-                    var count = command.TestItems.Count(ti => ti.Result == resultType);
-                    if (count > 0)
-                    {
-                        statistics.AppendFormat(";{0}:{1}", resultType, count);
-                    }
-                }
-                trace.WriteLine(statistics.ToString());
-            }
-
             try
             {
+                if (trace != null)
+                {
+                    var statistics = new StringBuilder();
+                    // A missing command.TestItems fails here, and is answered false like any failure.
+                    statistics.AppendFormat("RegisterTestRunResult(ProjectId:{0};TestItems:{1}",
+                                            command.ProjectId, command.TestItems.Length);
+                    // Adds one ";Type:count" pair per result type in enum order, and leaves out types
+                    // with a count of zero.
+                    foreach (var resultType in Enum.GetValues(typeof(TestItemResultType)).Cast<TestItemResultType>())
+                    {
+                        var count = command.TestItems.Count(ti => ti.Result == resultType);
+                        if (count > 0)
+                        {
+                            statistics.AppendFormat(";{0}:{1}", resultType, count);
+                        }
+                    }
+                    trace.WriteLine(statistics.ToString());
+                }
+
                 // Wraps the wire command in the Ncqrs command before it is executed.
                 commandService.Execute(new RegisterTestRunResultCqrsCommand(command));
                 return new RegisterTestRunResultCommandResult(true);
