@@ -6,7 +6,7 @@ namespace TechTalk.SpecRun.Framework.Executor.OutProc
     {
         static void Main(string[] args)
         {
-            OutProcConsoleApp.Run(args, (Type)null);
+            OutProcConsoleApp.Run(args, null);
         }
     }
 }
