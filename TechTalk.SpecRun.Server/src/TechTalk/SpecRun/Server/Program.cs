@@ -20,7 +20,7 @@ namespace TechTalk.SpecRun.Server
         [Action("Starts the SpecRun server")]
         public static void Start()
         {
-            using (var commandServiceHost = new ServerHost("http://localhost:6365"))
+            using (var serverHost = new ServerHost("http://localhost:6365"))
             {
                 Console.WriteLine("SpecRun server is running. Press a key to stop");
                 ConsoleKeyInfo key;
@@ -36,7 +36,7 @@ namespace TechTalk.SpecRun.Server
                 Console.WriteLine("Stopping...");
                 // Closes the hosts gracefully first. The Dispose at the end of the using block
                 // then leaves the already closed read host alone.
-                commandServiceHost.Close();
+                serverHost.Close();
             }
         }
 
